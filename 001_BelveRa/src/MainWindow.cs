@@ -222,7 +222,7 @@ public partial class MainWindow
             matrixGrid.Columns.Add(new DataGridTextColumn
             {
                 Header = CouplingMatrixViewModel.ColumnHeaderOf(column, size),
-                Binding = new System.Windows.Data.Binding($"Cells[{column}].Text") { Mode = System.Windows.Data.BindingMode.OneWay },
+                Binding = new System.Windows.Data.Binding($"Cells[{column}].Text"),
                 ElementStyle = cellStyle,
                 EditingElementStyle = editingStyle,
                 CellStyle = cellStyleWithTriggers,

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace BelveRa;
+
+public partial class App : Application
+{
+}
