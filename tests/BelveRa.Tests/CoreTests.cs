@@ -168,23 +168,6 @@ public class CsvTests
         Assert.Equal(message, Assert.Throws<InvalidDataException>(() => CouplingMatrixCsv.Parse(text)).Message);
 
     [Fact]
-    public void MatrixCsv_WritesAndReadsAFile()
-    {
-        string path = Path.GetTempFileName();
-        try
-        {
-            Complex[,] m = CouplingMatrix.CreateDefault(4);
-            CouplingMatrixCsv.Write(path, m);
-            Assert.NotEqual(0xEF, File.ReadAllBytes(path)[0]);
-            Assert.Equal(m, CouplingMatrixCsv.Read(path));
-        }
-        finally
-        {
-            File.Delete(path);
-        }
-    }
-
-    [Fact]
     public void ResponseCsv_WritesHeaderThenRows()
     {
         string text = ResponseCsv.Format(["Freq.(GHz)", "S11(dB)", "S21(dB)"], [1.5, 2], [-0.25, 0], [-20, -3]);

@@ -55,6 +55,7 @@ public class JobTests
         try
         {
             CouplingMatrixCsv.Write(path, GridMatrix());
+            Assert.NotEqual(0xEF, File.ReadAllBytes(path)[0]);
             _matrix.Reset(3);
             Complex[,] imported = CouplingMatrixCsv.Read(path);
             _matrix.Load(imported);

@@ -39,8 +39,7 @@ public static class ThemeManager
         // ライト・ダークの切り替えは General として通知される。
         if (Mode == ThemeMode.System && e.Category == UserPreferenceCategory.General)
         {
-            Apply();
-            ThemeChanged?.Invoke(null, EventArgs.Empty);
+            SetMode(ThemeMode.System);
         }
     }
 
