@@ -247,7 +247,9 @@ public sealed class SParameterChart : FrameworkElement
 
     private List<FormattedText> MakeLabels(List<double> ticks, double interval, ChartAxis axis, double pixelsPerDip)
     {
-        int decimals = DecimalsOf(interval);
+        // Ticks start at the minimum, so its decimals count too; a minimum of 0.5 with an interval
+        // of 1 needs one decimal.
+        int decimals = Math.Max(DecimalsOf(interval), ticks.Count > 0 ? DecimalsOf(ticks[0]) : 0);
         Brush brush = BrushOf(axis);
         var list = new List<FormattedText>(ticks.Count);
         foreach (double raw in ticks)

@@ -163,11 +163,11 @@ public static class ComplexText
     /// </summary>
     public static string FormatDisplay(Complex value)
     {
-        var re = Math.Round(value.Real, 8);
-        var im = Math.Round(value.Imaginary, 8);
+        var re = Math.Round(value.Real, 7);
+        var im = Math.Round(value.Imaginary, 7);
 
-        // Values within 1e-10 of zero after rounding to 8 places are shown as zero, so tiny
-        // residues do not show up as "-0.0000000".
+        // Values within 1e-10 of zero after rounding to the 7 displayed places are shown as zero,
+        // so tiny residues do not show up as "-0.0000000".
         if (Math.Abs(im) < 1e-10)
         {
             return Math.Abs(re) < 1e-10 ? "0" : re.ToString("0.0000000", Inv);
