@@ -417,7 +417,7 @@ public partial class MainWindow
         }
         // 共振器段数は行列から取得する。5段を超える行列は読み込まない。
         int resonators = matrix.GetLength(0) - 2;
-        if (resonators > 5)
+        if (resonators > FilterSpecification.MaxResonators)
         {
             int size = 7;
             ShowError($"BelveRa で読み込める結合行列は {size}×{size}（共振器 5 段）までです。");

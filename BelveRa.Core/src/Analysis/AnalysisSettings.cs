@@ -1,3 +1,5 @@
+using BelveRa.Core.Filters;
+
 namespace BelveRa.Core.Analysis;
 
 /// <summary>
@@ -47,7 +49,7 @@ public sealed record AnalysisSettings(
         {
             return "ストップ周波数はスタート周波数より大きくしてください。";
         }
-        if (Points < 2)
+        if (Points < FilterSpecification.MinFrequencyPoints)
         {
             return "計算点数は 2 以上にしてください。";
         }

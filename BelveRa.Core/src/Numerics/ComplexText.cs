@@ -97,11 +97,11 @@ public static class ComplexText
             break;
         }
 
-        var re2 = 0.0;
+        var realPart = 0.0;
         string imagPart;
         if (split > 0)
         {
-            if (!TryReal(body[..split], out re2))
+            if (!TryReal(body[..split], out realPart))
             {
                 return false;
             }
@@ -115,7 +115,7 @@ public static class ComplexText
         }
 
         return TryImag(imagPart, out var im)
-            ? (value = new(re2, im), true).Item2
+            ? (value = new(realPart, im), true).Item2
             : false;
     }
 
